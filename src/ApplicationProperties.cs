@@ -1,0 +1,16 @@
+using System;
+
+namespace TasksAndProjectsOutlookAddin
+{
+    class ApplicationProperties
+    {
+        /// <summary>
+        /// The database schema version is kept apart from the application version, so a release can
+        /// change one without the other.
+        /// </summary>
+        public static string DB_VERSION = "5.5.0";
+        public static string APPLICATION_VERSION = "5.5.10";
+        public static Boolean IS_OUTLOOK_ADDIN = true;
+
+    }
+}

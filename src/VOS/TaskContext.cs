@@ -1,0 +1,83 @@
+using System;
+
+namespace TasksAndProjectsOutlookAddin.VOS {
+    /// <summary>
+    /// Links a task to a context together with the context's position in the task's ordering.
+    /// </summary>
+    public class TaskContext : IComparable<TaskContext> {
+
+        private Context _context;
+        private int _contextOrder;
+        private long? _contextId;
+
+
+        public TaskContext() {
+
+        }
+
+        public TaskContext(Context context, int conextOrder) {
+            this._context = context;
+            _contextOrder = conextOrder;
+        }
+
+        public Context Context {
+            get { return this._context; }
+            set { _context = value; }
+        }
+
+        public int ContextOrder {
+            get { return _contextOrder; }
+            set { _contextOrder = value; }
+        }
+
+        public long? ContextId {
+            get {
+                return _contextId;
+            }
+            set {
+                _contextId = value;
+            }
+        }
+
+
+        /// <summary>
+        /// Equal only when both contexts are set, they are equal, and the orders match; two
+        /// instances with null contexts are never equal.
+        /// </summary>
+        public override bool Equals(object obj) {
+            if (!(obj is TaskContext)) {
+                return false;
+            }
+
+            TaskContext toCompareTo = (TaskContext)obj;
+
+            if(_context == null || toCompareTo.Context == null) {
+                return false;
+            }
+            return _context.Equals(toCompareTo.Context) && _contextOrder == toCompareTo._contextOrder;
+        }
+
+        /// <summary>
+        /// Uses the default reference hash, which need not agree with Equals.
+        /// </summary>
+        public override int GetHashCode() {
+            return base.GetHashCode();
+        }
+
+        /// <summary>
+        /// A null other or null other context sorts this instance first; a null own context sorts
+        /// it last; the order field does not affect sorting.
+        /// </summary>
+        public int CompareTo(TaskContext other) {
+            if(other == null || other.Context == null) {
+                return -1;
+            }
+
+            if(_context == null) {
+                return 1;
+            }
+
+            return _context.CompareTo(other.Context);
+        }
+    }
+}

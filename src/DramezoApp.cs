@@ -248,7 +248,7 @@ namespace TasksAndProjectsOutlookAddin
             // for contact attachments. Every task in these lists must have its attachment set.
             System.Collections.Generic.List<Task> emailTasks = dataModel.GetEmailTasks();
             emailTasks.Sort(new TaskIdComparer());
-            EmailAttachmentDBAdapter emailAttachDbAdapter = dataModel.GetEmailAttachmentsDBAdapter();
+            EmailAttachmentsDBAdapter emailAttachDbAdapter = dataModel.GetEmailAttachmentsDBAdapter();
             for (int i = 0; i < emailTasks.Count; ++i)
             {
                 TaskEmailAttachment emailAttach = emailTasks[i].EmailAttachment;
@@ -258,7 +258,7 @@ namespace TasksAndProjectsOutlookAddin
 
             System.Collections.Generic.List<Task> contactTasks = dataModel.GetContactTasks();
             contactTasks.Sort(new TaskIdComparer());
-            ContactAttachmentDBAdapter contactAttachDbAdapter = dataModel.GetContactAttachmentsDBAdapter();
+            ContactAttachmentsDBAdapter contactAttachDbAdapter = dataModel.GetContactAttachmentsDBAdapter();
             for (int i = 0; i < contactTasks.Count; ++i)
             {
                 TaskContactAttachment contactAttach = contactTasks[i].ContactAttachment;

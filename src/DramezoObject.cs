@@ -1,20 +1,13 @@
 using System;
 using System.Linq;
-using TasksAndProjectsOutlookAddin.Interfaces.Model;
 using System.Web;
 using AddinExpress.MSO;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Net.Mail;
 using Resources = TasksAndProjectsOutlookAddin.Properties.Resources;
-using TasksAndProjectsOutlookAddin.Helpers;
-using TasksAndProjectsOutlookAddin.Comparators;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using TasksAndProjectsOutlookAddin.Forms.Model;
-using TasksAndProjectsOutlookAddin.Forms;
 using Forms = System.Windows.Forms;
-using TasksAndProjectsOutlookAddin.Command.Manager;
-using TasksAndProjectsOutlookAddin.Utils.Command;
 
 namespace TasksAndProjectsOutlookAddin
 {

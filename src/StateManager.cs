@@ -19,7 +19,7 @@ namespace TasksAndProjectsOutlookAddin
 		};
         private static String _phrase = "LICENSE_SALT_PLACEHOLDER";
         
-        private static int FREE_TRIAL_LIMIT_DAYS = 15;
+        internal static int FREE_TRIAL_LIMIT_DAYS = 15;
         private static int FREE_TRIAL_EXTENSION_DAYS = 7;
         
         public static int MAX_FREE_TRIAL_TO_DO_ITEMS = 70;

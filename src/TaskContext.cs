@@ -5,22 +5,13 @@ using System.Text;
 using System.Web;
 using System.Windows.Forms;
 using Outlook = Microsoft.Office.Interop.Outlook;
-using TasksAndProjectsOutlookAddin.Helpers;
 using System.Web.UI;
-using TasksAndProjectsOutlookAddin.Helpers.DTO.XML;
 using Resources = TasksAndProjectsOutlookAddin.Properties.Resources;
 using Forms = System.Windows.Forms;
-using TasksAndProjectsOutlookAddin.Forms;
-using TasksAndProjectsOutlookAddin.Comparators;
-using TasksAndProjectsOutlookAddin.Data;
-using TasksAndProjectsOutlookAddin.Utils.Command;
 using System.Web.UI.WebControls;
 using System.Data.SqlServerCe;
-using TasksAndProjectsOutlookAddin.Forms.Model;
 using System.Web.Script.Serialization;
-using TasksAndProjectsOutlookAddin.Services.Scheduler;
 using System.Runtime.CompilerServices;
-using TasksAndProjectsOutlookAddin.BusinessLogic;
 
 namespace TasksAndProjectsOutlookAddin
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Data.SqlServerCe;
 using Outlook = Microsoft.Office.Interop.Outlook;
-using TasksAndProjectsPlugin;
 
 namespace TasksAndProjectsOutlookAddin
 {

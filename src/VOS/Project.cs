@@ -1,9 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using TasksAndProjectsOutlookAddin.UI;
 using TasksAndProjectsOutlookAddin.Properties;
-using TasksAndProjectsOutlookAddin.UI.Controllers;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace TasksAndProjectsOutlookAddin.VOS

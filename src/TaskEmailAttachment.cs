@@ -7,13 +7,13 @@ using System.Windows.Forms;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Reflection;
 
-namespace TasksAndProjectsOutlookAddin.VOS
+namespace TasksAndProjectsOutlookAddin
 {
     /// <summary>
     /// Link to an email. The store and entry IDs locate the message again, and the sender, subject,
     /// time and summary are kept as a copy that survives if the mail is gone.
     /// </summary>
-    public class TaskEmailAttachment : ITaskAttachment {
+    public class TaskEmailAttachment : DramezoObject, ITaskAttachment {
 
         /// <summary>
         /// String fields default to "" rather than null, so display code can concatenate them
@@ -27,6 +27,10 @@ namespace TasksAndProjectsOutlookAddin.VOS
         private string _timestamp = "";
         private string _summary="";
         private int? _messageId = null;
+        private int _order;
+        private int _rawTaskId;
+        private int _rawTaskGlobalId;
+        private Task _task;
 
         private static int MAX_SUMMARY_LENGTH = 200;
 
@@ -111,6 +115,26 @@ namespace TasksAndProjectsOutlookAddin.VOS
         public int? MessageId {
             get { return _messageId; }
             set { _messageId = value; }
+        }
+
+        public int Order {
+            get { return _order; }
+            set { _order = value; }
+        }
+
+        public int RawTaskId {
+            get { return _rawTaskId; }
+            set { _rawTaskId = value; }
+        }
+
+        public int RawTaskGlobalId {
+            get { return _rawTaskGlobalId; }
+            set { _rawTaskGlobalId = value; }
+        }
+
+        public Task AttachmentTask {
+            get { return _task; }
+            set { _task = value; }
         }
 
         private bool _createdOnBlackBerry = false;

@@ -85,12 +85,12 @@ namespace TasksAndProjectsOutlookAddin
                     UpgradeDataModelFrom_5_4_5_to_5_5();
                 }
                 //          - upgrade from anything prior to 5.5.6 (due to new subscription model)
-                if (m_dramezoSettings.Version == null || m_dramezoSettings.Version.CompareTo("5.5.6") < 0)
+                if (m_dramezoSettings.Version == null || new Version(m_dramezoSettings.Version) < new Version("5.5.6"))
                 {
                     m_stateController.StartFreeTrial();
                 }
                 //          - upgrade from anything prior to 5.5.9 (to clean up the sync log)
-                if (m_dramezoSettings.Version == null || m_dramezoSettings.Version.CompareTo("5.5.9") < 0)
+                if (m_dramezoSettings.Version == null || new Version(m_dramezoSettings.Version) < new Version("5.5.9"))
                 {
                     TrickleLogDBAdapter trlAdapter = dataModel.GetTrickleLogDBAdapter();
                     trlAdapter.DeleteCommittedTrickles();

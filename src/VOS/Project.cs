@@ -32,6 +32,10 @@ namespace TasksAndProjectsOutlookAddin.VOS
         {
         }
 
+        public Project() : base(0)
+        {
+        }
+
         #endregion
 
         #region properties
@@ -44,6 +48,17 @@ namespace TasksAndProjectsOutlookAddin.VOS
         {
             get { return _star; }
             set { _star = value; }
+        }
+
+        public new long Id
+        {
+            get { return _id; }
+            set { _id = value; }
+        }
+
+        public string DisplayName
+        {
+            get { return Name; }
         }
 
         #endregion

@@ -1,0 +1,41 @@
+// Stand-in for Add-in Express (AddinExpress.MSO / AddinExpress.OL): the add-in module base the host starts.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using AddinExpress.OL;
+
+namespace AddinExpress.MSO
+{
+    /// <summary>
+    /// The host sets HostApplication, then calls RaiseAddinStartupComplete(); forms managers
+    /// register themselves in FormsManagers through SetComponent.
+    /// </summary>
+    public class ADXAddinModule : Component
+    {
+        private object m_hostApplication;
+        private readonly List<ADXOlFormsManager> m_formsManagers = new List<ADXOlFormsManager>();
+
+        public event EventHandler AddinStartupComplete;
+
+        public object HostApplication
+        {
+            get { return m_hostApplication; }
+            set { m_hostApplication = value; }
+        }
+
+        public List<ADXOlFormsManager> FormsManagers
+        {
+            get { return m_formsManagers; }
+        }
+
+        /// <summary>What the host calls once it has set HostApplication.</summary>
+        public void RaiseAddinStartupComplete()
+        {
+            EventHandler handler = AddinStartupComplete;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
+        }
+    }
+}

@@ -162,8 +162,8 @@ namespace TasksAndProjectsOutlookAddin
         }
 
         /// <summary>
-        /// Runs on the thread that called Sync(). A system message is shown to the user; when the
-        /// user logged in again from it (a new client token is stored) the sync starts over.
+        /// Runs on the thread that called Sync(). A system message is shown to the user and this
+        /// sync ends with an error; after logging in again the user syncs once more.
         /// </summary>
         private void PendingSyncUploaded(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -199,17 +199,8 @@ namespace TasksAndProjectsOutlookAddin
                 SystemMessage sysMessage = checker.CheckForSystemMessage(responseDoc);
                 if (sysMessage != null)
                 {
-                    string tokenBefore = SyncProps.ClientToken;
                     checker.ShowDialogForSystemMessage(sysMessage);
-                    string tokenAfter = SyncProps.ClientToken;
-                    if (!String.IsNullOrEmpty(tokenAfter) && tokenAfter != tokenBefore)
-                    {
-                        Sync();
-                    }
-                    else
-                    {
-                        RaiseSyncStatus(SyncStatusUpdate.STATUS_ERROR);
-                    }
+                    RaiseSyncStatus(SyncStatusUpdate.STATUS_ERROR);
                     return;
                 }
 

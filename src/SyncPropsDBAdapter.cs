@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Data.SqlServerCe;
 
 namespace TasksAndProjectsOutlookAddin
 {
@@ -9,7 +8,7 @@ namespace TasksAndProjectsOutlookAddin
     /// property get reads the database and each set writes it; a property never set reads as
     /// null, DramezoUtil.DATE_NONE, false or SubscriptionNone.
     /// </summary>
-    class SyncPropsDBAdapter
+    class SyncPropsDBAdapter : NameValueDBAdapter
     {
         /// <summary>
         /// Stored as its number, so members keep their values.
@@ -31,14 +30,8 @@ namespace TasksAndProjectsOutlookAddin
         private const string PROP_ACTIVATION_CODE = "activation_code";
         private const string PROP_CODE_EXPIRY = "code_expiry";
 
-        /// <summary>
-        /// Dates are stored as culture-independent text.
-        /// </summary>
-        private const string DATE_TIME_FORMAT = "yyyy'-'MM'-'dd'T'HH':'mm':'ss";
-
-        public SqlCeConnection GetConnection()
+        public SyncPropsDBAdapter() : base(TABLE_NAME, "prop_name", "prop_value")
         {
-            return DBController.GetSqlCeConnection();
         }
 
         public string SyncUsername
@@ -113,22 +106,6 @@ namespace TasksAndProjectsOutlookAddin
             CodeExpiryStr = response.CodeExpiryStr;
         }
 
-        private DateTime GetDateValue(string name)
-        {
-            string value = GetValue(name);
-            DateTime date;
-            if (value != null && DateTime.TryParseExact(value, DATE_TIME_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
-            {
-                return date;
-            }
-            return DramezoUtil.DATE_NONE;
-        }
-
-        private void SetDateValue(string name, DateTime value)
-        {
-            SetValue(name, value.ToString(DATE_TIME_FORMAT, CultureInfo.InvariantCulture));
-        }
-
         private SubscriptionStatus GetStatusValue(string name)
         {
             string value = GetValue(name);
@@ -138,62 +115,6 @@ namespace TasksAndProjectsOutlookAddin
                 return (SubscriptionStatus)status;
             }
             return SubscriptionStatus.SubscriptionNone;
-        }
-
-        /// <summary>
-        /// Null when the property is not stored or cannot be read (the error is logged).
-        /// </summary>
-        private string GetValue(string name)
-        {
-            try
-            {
-                SqlCeConnection conn = GetConnection();
-                using (SqlCeCommand cmd = new SqlCeCommand("select prop_value from Sync_Props where prop_name = @NAME;", conn))
-                {
-                    cmd.Parameters.Add(new SqlCeParameter("@NAME", name));
-                    object value = cmd.ExecuteScalar();
-                    return (value == null || value == DBNull.Value) ? null : value.ToString();
-                }
-            }
-            catch (Exception ex)
-            {
-                Logger.GetInstance().Error(GetType().Name, "Error reading sync property " + name + " from DB", ex);
-            }
-            return null;
-        }
-
-        /// <summary>
-        /// Replaces the stored value; a null value removes the property.
-        /// </summary>
-        private void SetValue(string name, string value)
-        {
-            SqlCeConnection conn = GetConnection();
-            using (SqlCeTransaction tran = conn.BeginTransaction())
-            {
-                using (SqlCeCommand deleteCmd = new SqlCeCommand("delete from Sync_Props where prop_name = @NAME;", conn))
-                using (SqlCeCommand insertCmd = new SqlCeCommand("insert into Sync_Props (prop_name, prop_value) values (@NAME, @VALUE);", conn))
-                {
-                    deleteCmd.Parameters.Add(new SqlCeParameter("@NAME", name));
-                    insertCmd.Parameters.Add(new SqlCeParameter("@NAME", name));
-                    insertCmd.Parameters.Add(new SqlCeParameter("@VALUE", value == null ? DBNull.Value : (object)value));
-                    try
-                    {
-                        deleteCmd.Transaction = tran;
-                        insertCmd.Transaction = tran;
-                        deleteCmd.ExecuteNonQuery();
-                        if (value != null)
-                        {
-                            insertCmd.ExecuteNonQuery();
-                        }
-                        tran.Commit(CommitMode.Immediate);
-                    }
-                    catch (Exception ex)
-                    {
-                        Logger.GetInstance().Error(GetType().Name, "Error storing sync property " + name + " in DB", ex);
-                        tran.Rollback();
-                    }
-                }
-            }
         }
     }
 }

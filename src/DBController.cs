@@ -139,8 +139,8 @@ namespace TasksAndProjectsOutlookAddin
         }
 
         /// <summary>
-        /// Returns "" when the database holds no version, or when DB_Version cannot be read; in
-        /// the latter case the table is created so the current version can be stored.
+        /// Returns "" when the database holds no version, or when DB_Version cannot be read (the
+        /// error is logged).
         /// </summary>
         private string ReadStoredVersion()
         {
@@ -155,25 +155,7 @@ namespace TasksAndProjectsOutlookAddin
             }
             catch (Exception ex)
             {
-                Logger.GetInstance().Error(GetType().Name, "Error reading the DB version, creating table DB_Version", ex);
-            }
-
-            using (SqlCeTransaction tran = conn.BeginTransaction())
-            {
-                using (SqlCeCommand cmd = new SqlCeCommand(DB_VERSION_CREATE_TABLE_SQL, conn))
-                {
-                    try
-                    {
-                        cmd.Transaction = tran;
-                        cmd.ExecuteNonQuery();
-                        tran.Commit(CommitMode.Immediate);
-                    }
-                    catch (Exception ex)
-                    {
-                        Logger.GetInstance().Error(GetType().Name, "Error creating table DB_Version", ex);
-                        tran.Rollback();
-                    }
-                }
+                Logger.GetInstance().Error(GetType().Name, "Error reading the DB version", ex);
             }
             return "";
         }

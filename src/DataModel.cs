@@ -219,15 +219,7 @@ namespace TasksAndProjectsOutlookAddin
         /// </summary>
         public int GetNextAvailableProjectOrder(Project project)
         {
-            int maxOrder = 0;
-            foreach (Task task in m_tasks)
-            {
-                if (task.isAssignedToProject() && IsSameObject(task.Project, project))
-                {
-                    maxOrder = Math.Max(maxOrder, task.ProjectOrder);
-                }
-            }
-            return maxOrder + 1;
+            return NextOrder(task => task.isAssignedToProject() && IsSameObject(task.Project, project), task => task.ProjectOrder);
         }
 
         /// <summary>
@@ -255,64 +247,27 @@ namespace TasksAndProjectsOutlookAddin
         /// </summary>
         public int GetNextAvailableDateOrder(DateTime date)
         {
-            int maxOrder = 0;
-            foreach (Task task in m_tasks)
-            {
-                if (task.isDayTask() && task.DueDate.Date == date.Date)
-                {
-                    maxOrder = Math.Max(maxOrder, task.DateOrder);
-                }
-            }
-            return maxOrder + 1;
+            return NextOrder(task => task.isDayTask() && task.DueDate.Date == date.Date, task => task.DateOrder);
         }
 
         public int GetNextAvailableNextActionsOrder()
         {
-            int maxOrder = 0;
-            foreach (Task task in m_tasks)
-            {
-                if (task.IsNextAction)
-                {
-                    maxOrder = Math.Max(maxOrder, task.NextActionsOrder);
-                }
-            }
-            return maxOrder + 1;
+            return NextOrder(task => task.IsNextAction, task => task.NextActionsOrder);
         }
 
         public int GetNextAvailableEmailTaskOrder()
         {
-            int maxOrder = 0;
-            foreach (Task task in m_tasks)
-            {
-                if (task.EmailAttachment != null)
-                {
-                    maxOrder = Math.Max(maxOrder, task.EmailAttachment.Order);
-                }
-            }
-            return maxOrder + 1;
+            return NextOrder(task => task.EmailAttachment != null, task => task.EmailAttachment.Order);
         }
 
         public int GetNextAvailableContactTaskOrder()
         {
-            int maxOrder = 0;
-            foreach (Task task in m_tasks)
-            {
-                if (task.ContactAttachment != null)
-                {
-                    maxOrder = Math.Max(maxOrder, task.ContactAttachment.Order);
-                }
-            }
-            return maxOrder + 1;
+            return NextOrder(task => task.ContactAttachment != null, task => task.ContactAttachment.Order);
         }
 
         public int GetNextAvailableTaskOrder()
         {
-            int maxOrder = 0;
-            foreach (Task task in m_tasks)
-            {
-                maxOrder = Math.Max(maxOrder, task.TaskOrder);
-            }
-            return maxOrder + 1;
+            return NextOrder(task => true, task => task.TaskOrder);
         }
 
         /// <summary>
@@ -395,6 +350,22 @@ namespace TasksAndProjectsOutlookAddin
             trickle.OperationType = operationType;
             trickle.Object = changedObject;
             m_trickleLogDBAdapter.Insert(trickle);
+        }
+
+        /// <summary>
+        /// One more than the highest order among the model's tasks that count; 1 when none does.
+        /// </summary>
+        private int NextOrder(Predicate<Task> counts, Func<Task, int> order)
+        {
+            int maxOrder = 0;
+            foreach (Task task in m_tasks)
+            {
+                if (counts(task))
+                {
+                    maxOrder = Math.Max(maxOrder, order(task));
+                }
+            }
+            return maxOrder + 1;
         }
 
         /// <summary>

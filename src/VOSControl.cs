@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Windows.Forms;
 
 namespace TasksAndProjectsOutlookAddin
 {
     /// <summary>
-    /// The add-in pane's content: the projects of the data model (starred first), the tasks of the
-    /// selected project in project order, and a button that starts a sync.
+    /// The add-in pane's content: the projects of the data model (starred first) and the In-Basket of
+    /// unassigned tasks, the tasks of the selected one in project order with the selected task's note,
+    /// a button that starts a sync, and the right-click menus that start the task and project jobs.
     /// </summary>
     public class VOSControl : UserControl
     {
@@ -16,9 +18,24 @@ namespace TasksAndProjectsOutlookAddin
         private ListBox projectsListBox;
         private Label tasksLabel;
         private ListBox tasksListBox;
+        private TextBox noteTextBox;
+        private ContextMenuStrip tasksContextMenu;
+        private ToolStripMenuItem hideCompletedMenuItem;
+        private ToolStripMenuItem settingsMenuItem;
+        private ToolStripMenuItem outlookTasksMenuItem;
+        private ToolStripMenuItem sendFeedbackMenuItem;
+        private ToolStripMenuItem manageSubscriptionMenuItem;
+        private ContextMenuStrip projectsContextMenu;
+        private ToolStripMenuItem delegateMenuItem;
+        private ToolStripMenuItem exportToWordMenuItem;
         private Panel buttonPanel;
         private Button syncButton;
         private ProjectBindingList m_projects;
+        /// <summary>
+        /// Listed after the sorted projects; it stands for the tasks that belong to no project, such
+        /// as those imported from Outlook.
+        /// </summary>
+        private Project m_inBasket = new Project("In-Basket");
 
         public VOSControl()
         {
@@ -37,6 +54,7 @@ namespace TasksAndProjectsOutlookAddin
                 projects.Add(project);
             }
             projects.ApplyTheSort();
+            projects.Add(m_inBasket);
             m_projects = projects;
 
             projectsListBox.DisplayMember = "Name";
@@ -44,24 +62,137 @@ namespace TasksAndProjectsOutlookAddin
             ShowTasksOfSelectedProject();
         }
 
-        private void ShowTasksOfSelectedProject()
+        /// <summary>
+        /// All tasks of the selected project, completed ones included, in project order.
+        /// </summary>
+        private List<Task> TasksOfSelectedProject()
         {
             List<Task> projectTasks = new List<Task>();
             Project selectedProject = projectsListBox.SelectedItem as Project;
             if (selectedProject != null)
             {
+                Project taskProject = selectedProject == m_inBasket ? null : selectedProject;
                 foreach (Task task in DataModelStore.GetDataModel().GetTasks())
                 {
-                    if (task.Project == selectedProject)
+                    if (task.Project == taskProject)
                     {
                         projectTasks.Add(task);
                     }
                 }
                 projectTasks.Sort(delegate(Task a, Task b) { return a.ProjectOrder.CompareTo(b.ProjectOrder); });
             }
+            return projectTasks;
+        }
+
+        private void ShowTasksOfSelectedProject()
+        {
+            List<Task> projectTasks = TasksOfSelectedProject();
+            bool hideCompleted = VOSSettings.GetInstance().HideCompleted;
+            if (hideCompleted)
+            {
+                projectTasks.RemoveAll(delegate(Task task) { return task.Completed; });
+            }
+            hideCompletedMenuItem.Text = hideCompleted ? "Show Completed" : "Hide Completed";
 
             tasksListBox.DisplayMember = "Name";
             tasksListBox.DataSource = projectTasks;
+            tasksListBox_SelectedIndexChanged(tasksListBox, EventArgs.Empty);
+        }
+
+        private void tasksListBox_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            Task selectedTask = tasksListBox.SelectedItem as Task;
+            noteTextBox.Text = selectedTask == null ? "" : selectedTask.Note;
+        }
+
+        /// <summary>
+        /// Opens the selected task's linked contact or e-mail; a task with neither does nothing.
+        /// </summary>
+        private void tasksListBox_DoubleClick(object sender, EventArgs e)
+        {
+            Task selectedTask = tasksListBox.SelectedItem as Task;
+            if (selectedTask == null)
+            {
+                return;
+            }
+            RunOfficeJob("displaying the task's contact or email", delegate
+            {
+                if (selectedTask.ContactAttachment != null)
+                {
+                    selectedTask.ContactAttachment.DisplayContact();
+                }
+                else if (selectedTask.EmailAttachment != null)
+                {
+                    selectedTask.EmailAttachment.FindAndDisplayEmailItem();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Runs a job that calls into Outlook or Word, logging what it throws so the pane goes on.
+        /// </summary>
+        private void RunOfficeJob(string jobDescription, MethodInvoker job)
+        {
+            try
+            {
+                job();
+            }
+            catch (Exception ex)
+            {
+                Logger.GetInstance().Error(this.GetType().Name, "Exception while " + jobDescription, ex);
+            }
+        }
+
+        private void hideCompletedMenuItem_Click(object sender, EventArgs e)
+        {
+            VOSSettings settings = VOSSettings.GetInstance();
+            settings.ToggleHideCompleted();
+            settings.Save();
+            ShowTasksOfSelectedProject();
+        }
+
+        /// <summary>
+        /// The import reports completion before it releases its Outlook objects, so the lists are
+        /// reloaded and the count is shown from its completion event.
+        /// </summary>
+        private void outlookTasksMenuItem_Click(object sender, EventArgs e)
+        {
+            OutlookTaskImporter importer = new OutlookTaskImporter();
+            importer.TaskImportComplete += delegate
+            {
+                LoadData();
+                MessageBox.Show(importer.ImportedTasksCount + " Outlook tasks imported.");
+            };
+            RunOfficeJob("importing Outlook tasks", importer.ImportOutlookTasks);
+        }
+
+        private void sendFeedbackMenuItem_Click(object sender, EventArgs e)
+        {
+            RunOfficeJob("composing the feedback email", DramezoUtil.sendFeedbackEmail);
+        }
+
+        private void manageSubscriptionMenuItem_Click(object sender, EventArgs e)
+        {
+            DramezoUtil.OnManageSubscription();
+        }
+
+        private void delegateMenuItem_Click(object sender, EventArgs e)
+        {
+            Project selectedProject = (Project)projectsListBox.SelectedItem;
+            RunOfficeJob("delegating a project", delegate
+            {
+                DramezoUtil.delegateObject(selectedProject.Name, new Collection<Task>(TasksOfSelectedProject()));
+            });
+        }
+
+        private void exportToWordMenuItem_Click(object sender, EventArgs e)
+        {
+            Project selectedProject = (Project)projectsListBox.SelectedItem;
+            RunOfficeJob("exporting a project to Word", delegate
+            {
+                ExportUtil.ExportToWord(selectedProject.Name, selectedProject.Note, TasksOfSelectedProject(),
+                    !VOSSettings.GetInstance().HideCompleted);
+            });
         }
 
         private void projectsListBox_SelectedIndexChanged(object sender, EventArgs e)
@@ -88,16 +219,29 @@ namespace TasksAndProjectsOutlookAddin
 
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
             this.splitContainer = new System.Windows.Forms.SplitContainer();
             this.projectsListBox = new System.Windows.Forms.ListBox();
             this.projectsLabel = new System.Windows.Forms.Label();
             this.tasksListBox = new System.Windows.Forms.ListBox();
+            this.noteTextBox = new System.Windows.Forms.TextBox();
+            this.tasksContextMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.hideCompletedMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.settingsMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.outlookTasksMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.sendFeedbackMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.manageSubscriptionMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.projectsContextMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.delegateMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.exportToWordMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.tasksLabel = new System.Windows.Forms.Label();
             this.buttonPanel = new System.Windows.Forms.Panel();
             this.syncButton = new System.Windows.Forms.Button();
             this.splitContainer.Panel1.SuspendLayout();
             this.splitContainer.Panel2.SuspendLayout();
             this.splitContainer.SuspendLayout();
+            this.tasksContextMenu.SuspendLayout();
+            this.projectsContextMenu.SuspendLayout();
             this.buttonPanel.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -115,6 +259,7 @@ namespace TasksAndProjectsOutlookAddin
             // splitContainer.Panel2
             // 
             this.splitContainer.Panel2.Controls.Add(this.tasksListBox);
+            this.splitContainer.Panel2.Controls.Add(this.noteTextBox);
             this.splitContainer.Panel2.Controls.Add(this.tasksLabel);
             this.splitContainer.Size = new System.Drawing.Size(772, 508);
             this.splitContainer.SplitterDistance = 257;
@@ -122,6 +267,7 @@ namespace TasksAndProjectsOutlookAddin
             // 
             // projectsListBox
             // 
+            this.projectsListBox.ContextMenuStrip = this.projectsContextMenu;
             this.projectsListBox.Dock = System.Windows.Forms.DockStyle.Fill;
             this.projectsListBox.FormattingEnabled = true;
             this.projectsListBox.IntegralHeight = false;
@@ -143,13 +289,86 @@ namespace TasksAndProjectsOutlookAddin
             // 
             // tasksListBox
             // 
+            this.tasksListBox.ContextMenuStrip = this.tasksContextMenu;
             this.tasksListBox.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tasksListBox.FormattingEnabled = true;
             this.tasksListBox.IntegralHeight = false;
             this.tasksListBox.Location = new System.Drawing.Point(0, 20);
             this.tasksListBox.Name = "tasksListBox";
-            this.tasksListBox.Size = new System.Drawing.Size(511, 488);
+            this.tasksListBox.Size = new System.Drawing.Size(511, 388);
             this.tasksListBox.TabIndex = 1;
+            this.tasksListBox.SelectedIndexChanged += new System.EventHandler(this.tasksListBox_SelectedIndexChanged);
+            this.tasksListBox.DoubleClick += new System.EventHandler(this.tasksListBox_DoubleClick);
+            // 
+            // noteTextBox
+            // 
+            this.noteTextBox.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.noteTextBox.Location = new System.Drawing.Point(0, 408);
+            this.noteTextBox.Multiline = true;
+            this.noteTextBox.Name = "noteTextBox";
+            this.noteTextBox.ReadOnly = true;
+            this.noteTextBox.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
+            this.noteTextBox.Size = new System.Drawing.Size(511, 100);
+            this.noteTextBox.TabIndex = 2;
+            // 
+            // tasksContextMenu
+            // 
+            this.tasksContextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.hideCompletedMenuItem,
+            this.settingsMenuItem,
+            this.sendFeedbackMenuItem,
+            this.manageSubscriptionMenuItem});
+            this.tasksContextMenu.Name = "tasksContextMenu";
+            // 
+            // hideCompletedMenuItem
+            // 
+            this.hideCompletedMenuItem.Name = "hideCompletedMenuItem";
+            this.hideCompletedMenuItem.Text = "Hide Completed";
+            this.hideCompletedMenuItem.Click += new System.EventHandler(this.hideCompletedMenuItem_Click);
+            // 
+            // settingsMenuItem
+            // 
+            this.settingsMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.outlookTasksMenuItem});
+            this.settingsMenuItem.Name = "settingsMenuItem";
+            this.settingsMenuItem.Text = "Settings";
+            // 
+            // outlookTasksMenuItem
+            // 
+            this.outlookTasksMenuItem.Name = "outlookTasksMenuItem";
+            this.outlookTasksMenuItem.Text = "Outlook Tasks";
+            this.outlookTasksMenuItem.Click += new System.EventHandler(this.outlookTasksMenuItem_Click);
+            // 
+            // sendFeedbackMenuItem
+            // 
+            this.sendFeedbackMenuItem.Name = "sendFeedbackMenuItem";
+            this.sendFeedbackMenuItem.Text = "Send Feedback";
+            this.sendFeedbackMenuItem.Click += new System.EventHandler(this.sendFeedbackMenuItem_Click);
+            // 
+            // manageSubscriptionMenuItem
+            // 
+            this.manageSubscriptionMenuItem.Name = "manageSubscriptionMenuItem";
+            this.manageSubscriptionMenuItem.Text = "Manage Subscription";
+            this.manageSubscriptionMenuItem.Click += new System.EventHandler(this.manageSubscriptionMenuItem_Click);
+            // 
+            // projectsContextMenu
+            // 
+            this.projectsContextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.delegateMenuItem,
+            this.exportToWordMenuItem});
+            this.projectsContextMenu.Name = "projectsContextMenu";
+            // 
+            // delegateMenuItem
+            // 
+            this.delegateMenuItem.Name = "delegateMenuItem";
+            this.delegateMenuItem.Text = "Delegate";
+            this.delegateMenuItem.Click += new System.EventHandler(this.delegateMenuItem_Click);
+            // 
+            // exportToWordMenuItem
+            // 
+            this.exportToWordMenuItem.Name = "exportToWordMenuItem";
+            this.exportToWordMenuItem.Text = "Export to Word";
+            this.exportToWordMenuItem.Click += new System.EventHandler(this.exportToWordMenuItem_Click);
             // 
             // tasksLabel
             // 
@@ -189,6 +408,8 @@ namespace TasksAndProjectsOutlookAddin
             this.splitContainer.Panel1.ResumeLayout(false);
             this.splitContainer.Panel2.ResumeLayout(false);
             this.splitContainer.ResumeLayout(false);
+            this.tasksContextMenu.ResumeLayout(false);
+            this.projectsContextMenu.ResumeLayout(false);
             this.buttonPanel.ResumeLayout(false);
             this.ResumeLayout(false);
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -9,7 +8,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
-using Microsoft.Win32;
 using Tests.Support;
 using TasksAndProjectsOutlookAddin;
 using Xunit;
@@ -30,7 +28,7 @@ namespace Tests
             get { return AddinModule.OutlookAppStatic.GetNamespace("MAPI"); }
         }
 
-        private static T Filed<T>(OlItemType type, Action<T> fill) where T : OutlookItem
+        internal static T Filed<T>(OlItemType type, Action<T> fill) where T : OutlookItem
         {
             T item = (T)AddinModule.OutlookAppStatic.CreateItem(type);
             fill(item);
@@ -51,7 +49,7 @@ namespace Tests
             return OutlookSession.Displayed.Skip(before).ToList();
         }
 
-        private static object LastShown()
+        internal static object LastShown()
         {
             return OutlookSession.Displayed.LastOrDefault();
         }
@@ -240,7 +238,7 @@ namespace Tests
         /// The lines of the .docx the export saved beside its temp file (Mono reads TMPDIR once per
         /// process, so the temp folder cannot be moved for one test); both files are then removed.
         /// </summary>
-        private static string[] Saved()
+        internal static string[] Saved()
         {
             string file = Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp.docx").OrderBy(File.GetLastWriteTimeUtc).Last();
             string[] lines = File.ReadAllLines(file);
@@ -272,18 +270,7 @@ namespace Tests
             Assert.Contains("ERROR Disk full", mail.Body);
             Assert.Equal(Logger.GetInstance().GetErrorLogContents(), mail.Body);
 
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "stubs")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            string script = Path.Combine(root, "stubs", "browser", "browser.sh");
-            string log = Path.GetTempFileName();
-            Environment.SetEnvironmentVariable("STUB_BROWSER_LOG", log);
-            using (RegistryKey command = Registry.ClassesRoot.CreateSubKey(@"htmlfile\shell\open\command"))
-            {
-                command.SetValue("", "\"" + script + "\" \"%1\"");
-            }
+            string log = Addin.UseStandInBrowser();
             DramezoApp.Instance.SyncProps.SyncUsername = "ann+b@example.com";
 
             DramezoUtil.OnBuyDramezo();
@@ -297,15 +284,8 @@ namespace Tests
                 "https://www.tasks-addin.example/gtdoutlook/renew.php?email=ann%2bb%40example.com",
                 "https://www.tasks-addin.example/my_account.php?email=ann%2bb%40example.com"
             };
-            Stopwatch wait = Stopwatch.StartNew();
-            while (File.ReadAllLines(log).Length < expected.Length && wait.ElapsedMilliseconds < 10000)
-            {
-                System.Threading.Thread.Sleep(50);
-            }
             // The four browsers run at once, so their lines may come in any order.
-            Assert.Equal(expected.OrderBy(u => u), File.ReadAllLines(log).OrderBy(u => u));
-            Environment.SetEnvironmentVariable("STUB_BROWSER_LOG", null);
-            File.Delete(log);
+            Assert.Equal(expected.OrderBy(u => u), Addin.VisitedUrls(log, expected.Length).OrderBy(u => u));
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace Tests
 {
     public class StartupTests
     {
-        private const string GET_STARTED = "Dramezo Outlook Add-In: Get Started";
+        internal const string GET_STARTED = "Dramezo Outlook Add-In: Get Started";
 
         private static readonly string[] GET_STARTED_TASKS = { "Login/Register for Sync on Outlook", "Sync",
             "Download Dramezo on your BlackBerry 10", "Import Old Outlook Tasks", "Find more info online" };
@@ -42,7 +42,7 @@ namespace Tests
             return Convert.ToInt64(Scalar("select count(*) from " + from));
         }
 
-        private static string[] ListItems(Control pane, string listName)
+        internal static string[] ListItems(Control pane, string listName)
         {
             ListBox list = (ListBox)pane.Controls.Find(listName, true).Single();
             return list.Items.Cast<object>().Select(list.GetItemText).ToArray();
@@ -65,14 +65,6 @@ namespace Tests
             }
         }
 
-        /// <summary>
-        /// VOSSettings keeps its instance for the process; a new process reads the file again.
-        /// </summary>
-        private static void ForgetSettings()
-        {
-            typeof(VOSSettings).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        }
-
         [Fact]
         public void FirstStartCreatesTheDatabaseSeedsItAndOpensThePaneOnGetStarted()
         {
@@ -84,7 +76,7 @@ namespace Tests
             using (VOSMainForm pane = new VOSMainForm())
             {
                 pane.Show();
-                Assert.Equal(new[] { GET_STARTED, "Dramezo Outlook Add-In: Explore Features" }, ListItems(pane, "projectsListBox"));
+                Assert.Equal(new[] { GET_STARTED, "Dramezo Outlook Add-In: Explore Features", "In-Basket" }, ListItems(pane, "projectsListBox"));
                 Assert.Equal(GET_STARTED_TASKS, ListItems(pane, "tasksListBox"));
                 Assert.Equal("Last Sync:", StatusItem(pane, "lastSyncLabel").Text);
                 Assert.Equal("", StatusItem(pane, "syncStatusLabel").Text);
@@ -108,7 +100,7 @@ namespace Tests
             using (VOSMainForm pane = new VOSMainForm())
             {
                 pane.Show();
-                Assert.Equal(new[] { GET_STARTED, "A project", "Dramezo Outlook Add-In: Explore Features" }, ListItems(pane, "projectsListBox"));
+                Assert.Equal(new[] { GET_STARTED, "A project", "Dramezo Outlook Add-In: Explore Features", "In-Basket" }, ListItems(pane, "projectsListBox"));
                 Assert.Equal(GET_STARTED_TASKS, ListItems(pane, "tasksListBox"));
             }
         }
@@ -219,7 +211,7 @@ namespace Tests
         public void StateManagerReportsTheTrialFromSettingsAndRefusesKeys()
         {
             Addin.StartFresh();
-            ForgetSettings();
+            Addin.ForgetSettings();
             VOSSettings vosSettings = VOSSettings.GetInstance();
             vosSettings.Init = DateTime.Today.AddDays(-5).ToString(VOSSettings.DATE_FORMAT);
             vosSettings.Principal = "someone@example.com";
@@ -241,7 +233,7 @@ namespace Tests
         {
             string dataFolder = Addin.NewDataFolder();
             Addin.Start();
-            ForgetSettings();
+            Addin.ForgetSettings();
 
             Assert.Equal("Free trial expires in " + (StateManager.FREE_TRIAL_LIMIT_DAYS - 1) + " days", StateManager.GetStatusMessage());
             Assert.True(File.Exists(Path.Combine(dataFolder, "vos2Settings.xml")));
@@ -253,7 +245,7 @@ namespace Tests
             settings.Principal = "someone@example.com";
             settings.ToggleHideCompleted();
             settings.Save();
-            ForgetSettings();
+            Addin.ForgetSettings();
 
             VOSSettings reloaded = VOSSettings.GetInstance();
             Assert.NotSame(settings, reloaded);

@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using Microsoft.Office.Interop.Outlook;
+using Microsoft.Win32;
 using TasksAndProjectsOutlookAddin;
 
 namespace Tests.Support
@@ -20,6 +23,7 @@ namespace Tests.Support
             Directory.CreateDirectory(root);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", root);
             OutlookSession.Reset();
+            ForgetSettings();
             return Path.Combine(root, "CalraDexSuite");
         }
 
@@ -38,6 +42,50 @@ namespace Tests.Support
         {
             NewDataFolder();
             return Start();
+        }
+
+        /// <summary>
+        /// VOSSettings keeps its instance for the process; a new process reads the file again.
+        /// </summary>
+        public static void ForgetSettings()
+        {
+            typeof(VOSSettings).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        /// <summary>
+        /// Points the default browser at stubs/browser/browser.sh; returns the file it records URLs in.
+        /// </summary>
+        public static string UseStandInBrowser()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(root, "stubs")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            string script = Path.Combine(root, "stubs", "browser", "browser.sh");
+            string log = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("STUB_BROWSER_LOG", log);
+            using (RegistryKey command = Registry.ClassesRoot.CreateSubKey(@"htmlfile\shell\open\command"))
+            {
+                command.SetValue("", "\"" + script + "\" \"%1\"");
+            }
+            return log;
+        }
+
+        /// <summary>
+        /// The URLs the stand-in browser recorded, once count of them came (or after 10 s); the log is removed.
+        /// </summary>
+        public static string[] VisitedUrls(string log, int count)
+        {
+            Stopwatch wait = Stopwatch.StartNew();
+            while (File.ReadAllLines(log).Length < count && wait.ElapsedMilliseconds < 10000)
+            {
+                System.Threading.Thread.Sleep(50);
+            }
+            string[] urls = File.ReadAllLines(log);
+            Environment.SetEnvironmentVariable("STUB_BROWSER_LOG", null);
+            File.Delete(log);
+            return urls;
         }
     }
 }

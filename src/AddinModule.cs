@@ -5,7 +5,8 @@ namespace TasksAndProjectsOutlookAddin
 {
     /// <summary>
     /// The add-in module Add-in Express starts inside Outlook. It registers the add-in pane
-    /// (VOSMainForm) with the forms manager and, once the host reports start-up complete, hands
+    /// (VOSMainForm) with the forms manager, puts "Create Dramezo Task" on the context menus of
+    /// e-mails and contacts and, once the host reports start-up complete, hands
     /// the Outlook application to the rest of the add-in and starts DramezoApp.
     /// </summary>
     public class AddinModule : AddinExpress.MSO.ADXAddinModule
@@ -17,6 +18,8 @@ namespace TasksAndProjectsOutlookAddin
         private System.ComponentModel.IContainer components;
         private AddinExpress.OL.ADXOlFormsManager adxOlFormsManager;
         private AddinExpress.OL.ADXOlFormsCollectionItem adxOlFormsCollectionItem1;
+        private AddinExpress.MSO.ADXRibbonContextMenu adxRibbonContextMenu;
+        private AddinExpress.MSO.ADXRibbonButton createTaskRibbonButton;
 
         public AddinModule()
         {
@@ -73,6 +76,47 @@ namespace TasksAndProjectsOutlookAddin
             DramezoApp.Instance.PerformSubscriptionStatusInit();
         }
 
+        /// <summary>
+        /// Makes a task in no project for each e-mail and contact the user right-clicked, linked to
+        /// it as Misc links the seeded examples; other items are skipped.
+        /// </summary>
+        private void createTaskRibbonButton_OnClick(object sender, AddinExpress.MSO.IRibbonControl control, bool pressed)
+        {
+            try
+            {
+                Outlook.Selection selection = (Outlook.Selection)control.Context;
+                DataModel dataModel = DataModelStore.GetDataModel();
+                for (int i = 1; i <= selection.Count; i++)
+                {
+                    Outlook.MailItem mail = selection[i] as Outlook.MailItem;
+                    Outlook.ContactItem contact = selection[i] as Outlook.ContactItem;
+                    Task task = null;
+                    if (mail != null)
+                    {
+                        task = new Task(mail.Subject);
+                        task.EmailAttachment = TaskEmailAttachment.CreateFromMailItem(mail);
+                        task.EmailAttachment.Order = dataModel.GetNextAvailableEmailTaskOrder();
+                        task.EmailAttachment.AttachmentTask = task;
+                    }
+                    else if (contact != null)
+                    {
+                        task = new Task(contact.FullName);
+                        task.ContactAttachment = TaskContactAttachment.createFromContact(contact);
+                        task.ContactAttachment.Order = dataModel.GetNextAvailableContactTaskOrder();
+                        task.ContactAttachment.AttachmentTask = task;
+                    }
+                    if (task != null)
+                    {
+                        dataModel.AddNewTask(task);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.GetInstance().Error(GetType().Name, "Exception while creating tasks from the selection", ex);
+            }
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && components != null)
@@ -87,6 +131,8 @@ namespace TasksAndProjectsOutlookAddin
             this.components = new System.ComponentModel.Container();
             this.adxOlFormsManager = new AddinExpress.OL.ADXOlFormsManager(this.components);
             this.adxOlFormsCollectionItem1 = new AddinExpress.OL.ADXOlFormsCollectionItem();
+            this.adxRibbonContextMenu = new AddinExpress.MSO.ADXRibbonContextMenu(this.components);
+            this.createTaskRibbonButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
             // 
             // adxOlFormsManager
             // 
@@ -96,6 +142,17 @@ namespace TasksAndProjectsOutlookAddin
             // adxOlFormsCollectionItem1
             // 
             this.adxOlFormsCollectionItem1.FormClassName = typeof(VOSMainForm).FullName;
+            // 
+            // adxRibbonContextMenu
+            // 
+            this.adxRibbonContextMenu.ContextMenuNames.Add("Outlook.Explorer.ContextMenuMailItem");
+            this.adxRibbonContextMenu.ContextMenuNames.Add("Outlook.Explorer.ContextMenuContactItem");
+            this.adxRibbonContextMenu.Controls.Add(this.createTaskRibbonButton);
+            // 
+            // createTaskRibbonButton
+            // 
+            this.createTaskRibbonButton.Caption = "Create Dramezo Task";
+            this.createTaskRibbonButton.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.createTaskRibbonButton_OnClick);
             // 
             // AddinModule
             // 

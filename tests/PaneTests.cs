@@ -136,27 +136,50 @@ namespace Tests
         public void DoubleClickOpensTheTasksEmailOrContactAndSelectionShowsTheNote()
         {
             Addin.StartFresh();
-            MailItem mail = OutlookJobsTests.Filed<MailItem>(OlItemType.olMailItem, m => m.Subject = "Plan");
             ContactItem contact = OutlookJobsTests.Filed<ContactItem>(OlItemType.olContactItem,
                 c => { c.FirstName = "Contact"; c.LastName = "Name"; c.CompanyName = "Example Inc."; });
-            DataModel model = DataModelStore.GetDataModel();
-            Task reply = new Task("Reply to the plan");
-            reply.Project = model.GetProjects().Single(p => p.Name == GET_STARTED);
-            reply.EmailAttachment = TaskEmailAttachment.CreateFromMailItem(mail);
-            model.AddNewTask(reply);
 
             using (VOSMainForm pane = ShowPane())
             {
                 Assert.Empty(DoubleClickTask(pane, "Sync"));
                 Assert.Equal("Click on the blue Sync button to perform a sync.", pane.Controls.Find("noteTextBox", true).Single().Text);
-                Assert.Empty(DoubleClickTask(pane, "Reply to the plan"));
-                Assert.Same(mail, OutlookJobsTests.LastShown());
 
                 Select(pane, "projectsListBox", "Dramezo Outlook Add-In: Explore Features");
                 Assert.Empty(DoubleClickTask(pane, "How-To: Create Contact Tasks"));
                 Assert.Same(contact, OutlookJobsTests.LastShown());
                 Assert.Equal(new[] { "Unable to locate email. Email may have been moved or deleted." },
                     DoubleClickTask(pane, "How-To: Create Email Tasks"));
+            }
+        }
+
+        [Fact]
+        public void CreateDramezoTaskLinksATaskInTheInBasketToEachSelectedEmailAndContact()
+        {
+            AddinModule module = Addin.StartFresh();
+            MailItem mail = OutlookJobsTests.Filed<MailItem>(OlItemType.olMailItem, m => { m.Subject = "Invoice 42"; m.SenderName = "Ann Lee"; });
+            ContactItem contact = OutlookJobsTests.Filed<ContactItem>(OlItemType.olContactItem, c => { c.FirstName = "Grace"; c.LastName = "Hopper"; });
+            TaskItem outlookTask = OutlookJobsTests.Filed<TaskItem>(OlItemType.olTaskItem, t => t.Subject = "Not a mail");
+            int seeded = DataModelStore.GetDataModel().GetTasks().Count;
+            module.RaiseContextMenuClick("Outlook.Explorer.ContextMenuMailItem", "Create Dramezo Task", new Selection());
+            Assert.Equal(seeded, DataModelStore.GetDataModel().GetTasks().Count);
+            module.RaiseContextMenuClick("Outlook.Explorer.ContextMenuMailItem", "Create Dramezo Task", new Selection(mail, contact, outlookTask));
+
+            Addin.Start();
+            Assert.Equal(seeded + 2, DataModelStore.GetDataModel().GetTasks().Count);
+            Task[] created = DataModelStore.GetDataModel().GetTasks().Where(t => t.Project == null).OrderBy(t => t.Name).ToArray();
+            Assert.Equal(new[] { "Grace Hopper", "Invoice 42" }, created.Select(t => t.Name));
+            Assert.Equal(new[] { "Grace", "Hopper", "Grace Hopper" },
+                new[] { created[0].ContactAttachment.FirstName, created[0].ContactAttachment.LastName, created[0].ContactAttachment.ContactName });
+            Assert.Equal(new[] { "Invoice 42", "Ann Lee" }, new[] { created[1].EmailAttachment.Subject, created[1].EmailAttachment.FromName });
+
+            using (VOSMainForm pane = ShowPane())
+            {
+                Select(pane, "projectsListBox", "In-Basket");
+                Assert.Equal(new[] { "Grace Hopper", "Invoice 42" }, StartupTests.ListItems(pane, "tasksListBox").OrderBy(n => n));
+                Assert.Empty(DoubleClickTask(pane, "Invoice 42"));
+                Assert.Same(mail, OutlookJobsTests.LastShown());
+                Assert.Empty(DoubleClickTask(pane, "Grace Hopper"));
+                Assert.Same(contact, OutlookJobsTests.LastShown());
             }
         }
 

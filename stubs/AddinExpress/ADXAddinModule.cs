@@ -1,7 +1,8 @@
-// Stand-in for Add-in Express (AddinExpress.MSO / AddinExpress.OL): the add-in module base the host starts.
+// Stand-in for Add-in Express (AddinExpress.MSO / AddinExpress.OL): the add-in module base the host starts and clicks context menu buttons on.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Reflection;
 using AddinExpress.OL;
 
 namespace AddinExpress.MSO
@@ -35,6 +36,29 @@ namespace AddinExpress.MSO
             if (handler != null)
             {
                 handler(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// What the host calls when the user picks the button with this caption on the named
+        /// context menu; selection is what was right-clicked. The module's context menus are its
+        /// ADXRibbonContextMenu fields.
+        /// </summary>
+        public void RaiseContextMenuClick(string contextMenuName, string caption, object selection)
+        {
+            foreach (FieldInfo field in GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                ADXRibbonContextMenu menu = field.GetValue(this) as ADXRibbonContextMenu;
+                if (menu != null && menu.ContextMenuNames.Contains(contextMenuName))
+                {
+                    foreach (ADXRibbonButton button in menu.Controls)
+                    {
+                        if (button.Caption == caption)
+                        {
+                            button.RaiseClick(selection);
+                        }
+                    }
+                }
             }
         }
     }

@@ -88,8 +88,9 @@ namespace TasksAndProjectsOutlookAddin
                 DataModel dataModel = DataModelStore.GetDataModel();
                 for (int i = 1; i <= selection.Count; i++)
                 {
-                    Outlook.MailItem mail = selection[i] as Outlook.MailItem;
-                    Outlook.ContactItem contact = selection[i] as Outlook.ContactItem;
+                    object item = selection[i];
+                    Outlook.MailItem mail = item as Outlook.MailItem;
+                    Outlook.ContactItem contact = item as Outlook.ContactItem;
                     Task task = null;
                     if (mail != null)
                     {

@@ -105,9 +105,9 @@ namespace TasksAndProjectsOutlookAddin
 
         public static void LaunchBrowser(String url)
         {
-            String browserPath = GetDefaultBrowserPath();
             try
             {
+                String browserPath = GetDefaultBrowserPath();
                 Process.Start(browserPath, url);
             }
             catch (Exception e)
@@ -119,9 +119,10 @@ namespace TasksAndProjectsOutlookAddin
         private static String GetDefaultBrowserPath()
         {
             String key = @"htmlfile\shell\open\command";
-            RegistryKey openMethod = Registry.ClassesRoot.OpenSubKey(key, false);
-
-            return ((String)openMethod.GetValue(null, null)).Split('"')[1];
+            using (RegistryKey openMethod = Registry.ClassesRoot.OpenSubKey(key, false))
+            {
+                return ((String)openMethod.GetValue(null, null)).Split('"')[1];
+            }
         }
 
         public static void showBuyFullVersionNag(String message)

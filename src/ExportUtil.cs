@@ -142,13 +142,16 @@ namespace TasksAndProjectsOutlookAddin
             }
 
             // Save the document.
-            object saveAs = String.Format("{0}.docx", System.IO.Path.GetTempFileName());
+            // GetTempFileName reserves a unique name by creating an empty file, removed once the
+            // document is saved beside it.
+            string tempFileName = System.IO.Path.GetTempFileName();
+            object saveAs = String.Format("{0}.docx", tempFileName);
             oDoc.SaveAs(ref saveAs, ref missing, ref missing, ref missing,
                         ref missing, ref missing, ref missing,
                         ref missing, ref missing, ref missing,
                         ref missing, ref missing, ref missing,
                         ref missing, ref missing, ref missing);
-
+            System.IO.File.Delete(tempFileName);
 
             // Word is opened and shown to the user, and the Word objects are never closed or
             // released here. The user is left to close the document.

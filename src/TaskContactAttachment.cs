@@ -171,7 +171,7 @@ namespace TasksAndProjectsOutlookAddin
                 Object item = null;
                 // A null name part joins the filter as empty text, so that part then matches only
                 // contacts whose field is empty.
-                item = results.Find("[FirstName]=\"" + this.FirstName + "\" and [LastName]=\"" + this.LastName + "\" and [CompanyName]=\"" + this.CompanyName + "\"");
+                item = results.Find("[FirstName]=\"" + VOS.TaskContactAttachment.EscapeFilterValue(this.FirstName) + "\" and [LastName]=\"" + VOS.TaskContactAttachment.EscapeFilterValue(this.LastName) + "\" and [CompanyName]=\"" + VOS.TaskContactAttachment.EscapeFilterValue(this.CompanyName) + "\"");
 
                 Outlook.ContactItem contactItem = null;
                 bool found = false;
@@ -194,7 +194,7 @@ namespace TasksAndProjectsOutlookAddin
                         }
                         break;
                     }
-
+                    item = results.FindNext();
                 }
 
                 //try finding by name
@@ -204,7 +204,7 @@ namespace TasksAndProjectsOutlookAddin
                     // empty it would match contacts that have no name.
                     if (!String.IsNullOrEmpty(this.FirstName) || !String.IsNullOrEmpty(this.LastName))
                     {
-                        item = results.Find("[FirstName]=\"" + this.FirstName + "\" and [LastName]=\"" + this.LastName + "\"");
+                        item = results.Find("[FirstName]=\"" + VOS.TaskContactAttachment.EscapeFilterValue(this.FirstName) + "\" and [LastName]=\"" + VOS.TaskContactAttachment.EscapeFilterValue(this.LastName) + "\"");
                         while (item != null)
                         {
                             if (item is Outlook.ContactItem)
@@ -222,6 +222,7 @@ namespace TasksAndProjectsOutlookAddin
                                 }
                                 break;
                             }
+                            item = results.FindNext();
                         }
                     }
                 }
@@ -259,11 +260,21 @@ namespace TasksAndProjectsOutlookAddin
                     contactItem.Display();
                     Marshal.ReleaseComObject(contactItem);
                 }
-                Marshal.ReleaseComObject(entryNameSpace);
+            }
+            catch (COMException)
+            {
+                // The stored entry id no longer finds the contact (deleted or moved): it is dropped
+                // and the contact is searched by name, which saves what it finds or tells the user.
+                EntryId = null;
+                DisplayContact();
             }
             catch (System.Exception ex)
             {
                 DramezoLog.getInstance().logError("Error displaying contact: " + ex.Message + "\n" + ex.StackTrace);
+            }
+            finally
+            {
+                Marshal.ReleaseComObject(entryNameSpace);
             }
         }
 

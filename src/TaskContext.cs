@@ -113,12 +113,12 @@ namespace TasksAndProjectsOutlookAddin
         }
 
         /// <summary>
-        /// This returns the reference-based hash while Equals compares by value, so equal links can
-        /// land in different buckets of a hash set or dictionary.
+        /// Built from the context and the order, as Equals compares them; a link with no context
+        /// equals nothing and keeps the reference-based hash.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this._context == null ? base.GetHashCode() : this._context.GetHashCode() ^ this._contextOrder;
         }
 
 
@@ -130,11 +130,11 @@ namespace TasksAndProjectsOutlookAddin
         /// </summary>
         public int CompareTo(TaskContext other)
         {
-            // Links without a context sort after those with one, and a null argument also puts
-            // this instance first.
+            // Links without a context sort after those with one, and compare as equal with each
+            // other; a null argument puts this instance first.
             if (other == null || other.Context == null)
             {
-                return -1;
+                return (other != null && this._context == null) ? 0 : -1;
             }
 
             if (this._context == null)

@@ -112,16 +112,15 @@ namespace TasksAndProjectsOutlookAddin
 
                             // Retrieve the ID of newly created row
                             var taskContextId = (decimal)idCommand.ExecuteScalar();
-                            // The generated id is written back so later UpdateOrder, Delete and
-                            // UpdateTaskContextGlobalId calls can address the row.
-                            taskContext.Id = decimal.ToInt32(taskContextId);
                             transaction.Commit(CommitMode.Immediate);
+                            // The generated id is written back, once the row is committed, so later
+                            // UpdateOrder, Delete and UpdateTaskContextGlobalId calls can address it.
+                            taskContext.Id = decimal.ToInt32(taskContextId);
                         }
                         catch (System.Exception e)
                         {
                             Logger.GetInstance().Error(GetType().Name, "Error inserting TaskContexts", e);
-                            // After a rollback taskContext.Id may already hold the id read from
-                            // @@IDENTITY even though the row was never committed.
+                            // After a rollback taskContext.Id keeps its previous value.
                             transaction.Rollback();
                         }
                     }
@@ -139,12 +138,14 @@ namespace TasksAndProjectsOutlookAddin
             try
             {
                 SqlCeConnection connection = GetConnection();
-                var command = new SqlCeCommand("update Task_Contexts set context_order=@CONTEXT_ORDER where id=@ID;", connection);
-                command.Parameters.Add(
-                    new SqlCeParameter("@CONTEXT_ORDER", taskContext.ContextOrder));
-                command.Parameters.Add(
-                    new SqlCeParameter("@ID", taskContext.Id));
-                command.ExecuteNonQuery();
+                using (var command = new SqlCeCommand("update Task_Contexts set context_order=@CONTEXT_ORDER where id=@ID;", connection))
+                {
+                    command.Parameters.Add(
+                        new SqlCeParameter("@CONTEXT_ORDER", taskContext.ContextOrder));
+                    command.Parameters.Add(
+                        new SqlCeParameter("@ID", taskContext.Id));
+                    command.ExecuteNonQuery();
+                }
             }
             catch (System.Exception e)
             {

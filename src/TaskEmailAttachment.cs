@@ -183,8 +183,14 @@ namespace TasksAndProjectsOutlookAddin
                 MessageBox.Show("Unable to locate email. Email may have been moved or deleted.");                
                 return;
             }
-            mailItem.Display(mailItem);
-            Marshal.ReleaseComObject(mailItem);
+            try
+            {
+                mailItem.Display(false);
+            }
+            finally
+            {
+                Marshal.ReleaseComObject(mailItem);
+            }
         }
         
     }

@@ -116,7 +116,7 @@ namespace TasksAndProjectsOutlookAddin {
                         if(noteItem.Subject.Contains(searchTitle) && noteItem.Body.Contains(searchText)) {
                             found = true;
                             this.EntryId = noteItem.EntryID;
-                            noteItem.Display(noteItem);
+                            noteItem.Display(false);
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(noteItem);
                             break;
                         }
@@ -142,22 +142,23 @@ namespace TasksAndProjectsOutlookAddin {
                 return;
 
             }
-            // Direct lookup by entry id; a missing or non-note item shows a message and does not
-            // throw.
+            // Direct lookup by entry id; a missing or non-note item shows a message.
             Outlook.NameSpace otlNs = AddinModule.OutlookAppStatic.GetNamespace("MAPI");
             try {
                 Outlook.NoteItem note = otlNs.GetItemFromID(this.EntryId, System.Reflection.Missing.Value) as Outlook.NoteItem;
                 if(note != null) {
-                    note.Display(note);
+                    note.Display(false);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(note);
                 } else {
                     System.Windows.Forms.MessageBox.Show("Unable to locate note.");
                 }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(otlNs);
-
-
+            } catch(System.Runtime.InteropServices.COMException) {
+                // Outlook throws for an entry id it no longer finds (the note was deleted).
+                System.Windows.Forms.MessageBox.Show("Unable to locate note.");
             } catch(Exception ex) {
                 DramezoLog.getInstance().logError("Error displaying note: " + ex.Message + "\n" + ex.StackTrace);
+            } finally {
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(otlNs);
             }
         }
     }

@@ -81,7 +81,7 @@ namespace TasksAndProjectsOutlookAddin
             syncStatusLabel.Text = "";
 
             SyncController oController = SyncController.GetInstance();
-            // The singleton holds this handler and the form, and no code here unsubscribes.
+            // The singleton holds this handler and the form until Dispose unsubscribes it.
             oController.SyncStatusChanged += 
                 new SyncController.SyncStatusDelegate(syncController_SyncStatus);
 
@@ -185,6 +185,7 @@ namespace TasksAndProjectsOutlookAddin
 
         protected override void Dispose(bool disposing)
         {
+            SyncController.GetInstance().SyncStatusChanged -= syncController_SyncStatus;
             if (disposing && components != null)
             {
                 components.Dispose();

@@ -101,19 +101,18 @@ namespace TasksAndProjectsOutlookAddin
 				// Create an XmlSerializer    
 				XmlSerializer serializer = new XmlSerializer(typeof(VOSSettings));
 				// Open the file containing the data that you want to serialize.
-				Stream fs = new FileStream(getSettingsFilePath(), FileMode.Open, FileAccess.Read);
-				XmlReaderSettings readerSettings = new XmlReaderSettings();
-				// DTDs are ignored and no resolver is set, so a settings file cannot pull in
-				// external entities or documents.
-				readerSettings.DtdProcessing = DtdProcessing.Ignore;
-				readerSettings.XmlResolver = null;
-				XmlReader reader = XmlReader.Create(fs, readerSettings);
-				// Deserialize the address information from theXML file.
-				VOSSettings settings = (VOSSettings)serializer.Deserialize(reader);
-				// The stream is closed only after a successful read; an exception from Deserialize
-				// leaves it open.
-				fs.Close();
-				return settings;
+				using (Stream fs = new FileStream(getSettingsFilePath(), FileMode.Open, FileAccess.Read))
+				{
+					XmlReaderSettings readerSettings = new XmlReaderSettings();
+					// DTDs are ignored and no resolver is set, so a settings file cannot pull in
+					// external entities or documents.
+					readerSettings.DtdProcessing = DtdProcessing.Ignore;
+					readerSettings.XmlResolver = null;
+					XmlReader reader = XmlReader.Create(fs, readerSettings);
+					// Deserialize the address information from theXML file. The stream is closed
+					// whether or not the read succeeds.
+					return (VOSSettings)serializer.Deserialize(reader);
+				}
 			}
 			return null;
 		}
@@ -126,10 +125,11 @@ namespace TasksAndProjectsOutlookAddin
 			// Create an XmlSerializer 
 			XmlSerializer serializer = new XmlSerializer(typeof(VOSSettings));
 			// Open the file containing the data that you want to serialize.
-			Stream fs = new FileStream(getSettingsFilePath(), FileMode.Create,FileAccess.Write, FileShare.None);
-			// Serialize the address information, and store it in theXML file.
-			serializer.Serialize(fs, this);
-			fs.Close();
+			using (Stream fs = new FileStream(getSettingsFilePath(), FileMode.Create,FileAccess.Write, FileShare.None))
+			{
+				// Serialize the address information, and store it in theXML file.
+				serializer.Serialize(fs, this);
+			}
 		}
 
 		public void ResetInit()

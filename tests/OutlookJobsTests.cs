@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
+using Microsoft.Win32;
 using Tests.Support;
 using TasksAndProjectsOutlookAddin;
 using Xunit;
@@ -71,11 +72,9 @@ namespace Tests
             Assert.Equal(new[] { full.EntryID, "Ann", "Acme", "ann@home.example", "3" },
                 new[] { vosCopy.EntryId, vosCopy.FirstName, vosCopy.CompanyName, vosCopy.EmailAddress2, vosCopy.PhoneNumberWork });
 
-            // By entry id: shown; the release that follows is caught and logged.
-            copy.DisplayContact();
-            Assert.Same(full, LastShown());
-            vosCopy.DisplayContact();
-            Assert.Equal(2, OutlookSession.Displayed.Count(i => i == full));
+            // By entry id: shown; the contact's release is caught and logged, the namespace's throws.
+            Assert.Equal(new object[] { full }, ShownBeforeRelease(copy.DisplayContact));
+            Assert.Equal(new object[] { full }, ShownBeforeRelease(vosCopy.DisplayContact));
             Assert.Contains("Error displaying contact", Logger.GetInstance().GetErrorLogContents());
 
             // No entry id: the starter task's contact, found by first, last and company name.
@@ -100,6 +99,12 @@ namespace Tests
             Assert.Null(nobody.EntryId);
             VOS.TaskContactAttachment vosNobody = new VOS.TaskContactAttachment { FirstName = "No", LastName = "Body" };
             Assert.Empty(ShownBeforeRelease(vosNobody.DisplayContact));
+
+            // The contact was deleted and filed anew: the stale entry id gives way to a search by name.
+            full.Delete();
+            ContactItem refiled = Contact("Ann", "Lee", "Acme");
+            Assert.Equal(new object[] { refiled }, ShownBeforeRelease(copy.DisplayContact));
+            Assert.Equal(refiled.EntryID, copy.EntryId);
         }
 
         [Fact]
@@ -115,9 +120,8 @@ namespace Tests
             Assert.Equal(154, link.Summary.Length);
             VOS.TaskNoteAttachment vosLink = VOS.TaskNoteAttachment.CreateFromNoteItem(note);
 
-            link.DisplayNote();
-            vosLink.DisplayNote();
-            Assert.Equal(2, OutlookSession.Displayed.Count(i => i == note));
+            Assert.Equal(new object[] { note }, ShownBeforeRelease(link.DisplayNote));
+            Assert.Equal(new object[] { note }, ShownBeforeRelease(vosLink.DisplayNote));
 
             link.EntryId = null;
             Assert.Equal(new object[] { note }, ShownBeforeRelease(link.DisplayNote));
@@ -132,7 +136,7 @@ namespace Tests
 
             // An entry id that is not a note's.
             lost.EntryId = Contact("A", "B", "").EntryID;
-            Assert.Equal(new[] { "Unable to locate note." }, Dialogs.Run(lost.DisplayNote));
+            Assert.Equal(new[] { "Unable to locate note." }, Dialogs.Run(() => Assert.Throws<ArgumentException>(lost.DisplayNote)));
         }
 
         [Fact]
@@ -235,15 +239,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// The lines of the .docx the export saved beside its temp file (Mono reads TMPDIR once per
-        /// process, so the temp folder cannot be moved for one test); both files are then removed.
+        /// The lines of the .docx the export saved in the temp folder (Mono reads TMPDIR once per
+        /// process, so the temp folder cannot be moved for one test); the file is then removed.
         /// </summary>
         internal static string[] Saved()
         {
             string file = Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp.docx").OrderBy(File.GetLastWriteTimeUtc).Last();
             string[] lines = File.ReadAllLines(file);
             File.Delete(file);
-            File.Delete(file.Substring(0, file.Length - ".docx".Length));
             return lines;
         }
 
@@ -286,6 +289,10 @@ namespace Tests
             };
             // The four browsers run at once, so their lines may come in any order.
             Assert.Equal(expected.OrderBy(u => u), Addin.VisitedUrls(log, expected.Length).OrderBy(u => u));
+
+            // With no browser command registered the user is told, and the caller goes on.
+            Registry.ClassesRoot.DeleteSubKeyTree("htmlfile");
+            Assert.Single(Dialogs.Run(DramezoUtil.OnBuyDramezo));
         }
 
         [Fact]

@@ -52,6 +52,7 @@ namespace Tests
             Assert.True(first.Equals(new TaskContext(new Task("b"), office, 1)));
             Assert.False(first.Equals(new TaskContext(null, office, 2)));
             Assert.False(first.Equals(new TaskContext(null, phone, 1)));
+            Assert.Contains(new TaskContext(null, office, 1), new HashSet<TaskContext> { first });
             TaskContext noContext = new TaskContext();
             Assert.False(noContext.Equals(noContext));
 
@@ -59,6 +60,13 @@ namespace Tests
             links.Sort();
             Assert.Same(first, links[0]);
             Assert.Same(noContext, links[2]);
+
+            // The older model's links: those without a context sort last, equal to each other.
+            VOS.TaskContext vosNoContext = new VOS.TaskContext();
+            List<VOS.TaskContext> vosLinks = new List<VOS.TaskContext> { vosNoContext, new VOS.TaskContext(office, 2), new VOS.TaskContext() };
+            vosLinks.Sort();
+            Assert.Equal(new[] { office, null, null }, vosLinks.Select(l => l.Context).ToArray());
+            Assert.Equal(0, vosNoContext.CompareTo(vosNoContext));
         }
 
         [Fact]

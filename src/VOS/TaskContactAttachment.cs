@@ -109,7 +109,7 @@ namespace TasksAndProjectsOutlookAddin.VOS {
         /// Doubles embedded quotes so a name like Bob "B" Smith stays inside the quoted Items.Find
         /// value. Null passes through, and concatenation then yields an empty quoted value.
         /// </summary>
-        private static string EscapeFilterValue(string value)
+        internal static string EscapeFilterValue(string value)
         {
             if (value == null)
             {
@@ -138,8 +138,6 @@ namespace TasksAndProjectsOutlookAddin.VOS {
 
                 Outlook.ContactItem contactItem = null;
                 bool foundContact = false;
-                // If a found item is not a ContactItem, contactObj is never advanced, so this loop
-                // does not exit in that case.
                 while (contactObj != null)
                 {
                     if (contactObj is Outlook.ContactItem)
@@ -149,7 +147,7 @@ namespace TasksAndProjectsOutlookAddin.VOS {
                         this.EntryId = contactItem.EntryID;
                         // The first match is shown before the duplicate check. With several
                         // matches, one contact has already opened when the warning appears.
-                        contactItem.Display(contactItem);
+                        contactItem.Display(false);
                         Marshal.ReleaseComObject(contactItem);
                         // FindNext only checks whether a second match exists. Its result is not
                         // displayed.
@@ -168,6 +166,7 @@ namespace TasksAndProjectsOutlookAddin.VOS {
                             break;
                         }
                     }
+                    contactObj = allContacts.FindNext();
                 }
 
                 if (foundContact == false)
@@ -184,7 +183,7 @@ namespace TasksAndProjectsOutlookAddin.VOS {
                                 foundContact = true;
                                 contactItem = contactObj as Outlook.ContactItem;
                                 this.EntryId = contactItem.EntryID;
-                                contactItem.Display(contactItem);
+                                contactItem.Display(false);
                                 Marshal.ReleaseComObject(contactItem);
                                 contactObj = allContacts.FindNext();
                                 if (contactObj == null)
@@ -198,6 +197,7 @@ namespace TasksAndProjectsOutlookAddin.VOS {
                                     break;
                                 }
                             }
+                            contactObj = allContacts.FindNext();
                         }
                     }
 
@@ -238,17 +238,24 @@ namespace TasksAndProjectsOutlookAddin.VOS {
                     }
                     else
                     {
-                        item.Display(item);
+                        item.Display(false);
                         Marshal.ReleaseComObject(item);
                     }
-                    // Not reached if an exception is thrown, so nspace is not released on the
-                    // error path.
-                    Marshal.ReleaseComObject(nspace);
+                }
+                catch (COMException)
+                {
+                    // The stored entry ID no longer finds the contact (deleted or moved): it is
+                    // dropped and the contact is searched by name, which tells the user if none matches.
+                    this.EntryId = null;
+                    DisplayContact();
                 }
                 catch (Exception e)
                 {
-                    // Errors are only logged. The user sees no message in this case.
                     DramezoLog.getInstance().logError("Error displaying contact: " + e.Message+"\n"+e.StackTrace);
+                }
+                finally
+                {
+                    Marshal.ReleaseComObject(nspace);
                 }
             }
         }

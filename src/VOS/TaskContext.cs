@@ -58,19 +58,20 @@ namespace TasksAndProjectsOutlookAddin.VOS {
         }
 
         /// <summary>
-        /// Uses the default reference hash, which need not agree with Equals.
+        /// Built from the context and the order, as Equals compares them; without a context it is
+        /// the default reference hash.
         /// </summary>
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return _context == null ? base.GetHashCode() : _context.GetHashCode() ^ _contextOrder;
         }
 
         /// <summary>
-        /// A null other or null other context sorts this instance first; a null own context sorts
-        /// it last; the order field does not affect sorting.
+        /// A null other sorts this instance first; a null context sorts last, and two null contexts
+        /// compare as equal; the order field does not affect sorting.
         /// </summary>
         public int CompareTo(TaskContext other) {
             if(other == null || other.Context == null) {
-                return -1;
+                return (other != null && _context == null) ? 0 : -1;
             }
 
             if(_context == null) {

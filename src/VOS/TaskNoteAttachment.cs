@@ -161,7 +161,7 @@ namespace TasksAndProjectsOutlookAddin.VOS
                             EntryId = noteItem.EntryID;
 
                             // Show note
-                            noteItem.Display(noteItem);
+                            noteItem.Display(false);
                             // Each enumerated item is released whether it matched or not, so the
                             // Notes folder's items are not held open by the add-in.
                             Marshal.ReleaseComObject(noteItem);
@@ -204,7 +204,7 @@ namespace TasksAndProjectsOutlookAddin.VOS
                 {
                 
                 // GetItemFromID throws for an unknown or deleted ID rather than returning null;
-                // the catch below only logs it, so the user sees no message in that case.
+                // the catch below tells the user then too.
                 Outlook.NoteItem noteItem = mapiNamespace.GetItemFromID(EntryId, Missing.Value) as Outlook.NoteItem;
                 if (noteItem == null)
                 {
@@ -212,18 +212,23 @@ namespace TasksAndProjectsOutlookAddin.VOS
                 }
                 else
                 {
-                    noteItem.Display(noteItem);
+                    noteItem.Display(false);
                     Marshal.ReleaseComObject(noteItem);
                 }
 
-                // Skipped when an exception is thrown, since it sits inside the try.
-                Marshal.ReleaseComObject(mapiNamespace);
-
+                }
+                catch (COMException)
+                {
+                    MessageBox.Show("Unable to locate note.");
                 }
                 catch (System.Exception e)
                 {
                     DramezoLog.getInstance().logError("Error displaying note: " + e.Message + "\n" + e.StackTrace);
 
+                }
+                finally
+                {
+                    Marshal.ReleaseComObject(mapiNamespace);
                 }
             }
         }

@@ -59,10 +59,11 @@ namespace TasksAndProjectsOutlookAddin.VOS{
         }
 
         /// <summary>
-        /// Uses the default reference hash, which need not agree with Equals.
+        /// Built from the project and the order, as Equals compares them; without a project it is
+        /// the default reference hash.
         /// </summary>
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return _project == null ? base.GetHashCode() : _project.GetHashCode() ^ _projectOrder;
         }
 
         /// <summary>
@@ -116,12 +117,12 @@ namespace TasksAndProjectsOutlookAddin.VOS{
         }
 
         /// <summary>
-        /// A null other or null other project sorts this instance first; a null own project sorts
-        /// it last; the order field does not affect sorting.
+        /// A null other sorts this instance first; a null project sorts last, and two null projects
+        /// compare as equal; the order field does not affect sorting.
         /// </summary>
         public int CompareTo(TaskProject other) {
             if(other == null || other.Project == null) {
-                return -1;
+                return (other != null && _project == null) ? 0 : -1;
             }
 
             if(_project == null) {

@@ -53,10 +53,15 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         /// <summary>
-        /// Records the item in OutlookSession.Displayed and prints one line; Modal is ignored.
+        /// Records the item in OutlookSession.Displayed and prints one line. Modal, when given, must
+        /// be a bool: like Outlook, any other argument is a type mismatch (DISP_E_TYPEMISMATCH).
         /// </summary>
         public void Display(object Modal = null)
         {
+            if (Modal != null && !(Modal is bool) && !(Modal is System.Reflection.Missing))
+            {
+                throw new COMException("Type mismatch.", unchecked((int)0x80020005));
+            }
             OutlookSession.Displayed.Add(this);
             Console.WriteLine("Outlook stand-in: displayed " + KindName + " " + DisplayName);
         }

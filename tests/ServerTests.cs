@@ -58,7 +58,7 @@ namespace Tests
             return Dialogs.Run(() => Field<Button>(form, button).PerformClick());
         }
 
-        // Job 1: logged out, Sync brings up the login; the second Sync uploads the queued changes.
+        // Logged out, Sync brings up the login; the second Sync uploads the queued changes.
         [Fact]
         public void SyncFromThePaneLogsInThenUploadsTheQueuedChanges()
         {
@@ -110,7 +110,7 @@ namespace Tests
             }
         }
 
-        // Job 2: the registration reply parser on written replies.
+        // The registration reply parser on written replies.
         [Fact]
         public void RegistrationResponseParserReadsRepliesAndRejectsBadOnes()
         {
@@ -170,7 +170,7 @@ namespace Tests
             }, handler);
         }
 
-        // Job 3: the subscription check at start-up.
+        // The subscription check at start-up.
         [Fact]
         public void SubscriptionCheckAtStartUpStoresTheAnswerAndRemindsAtMostOnceInThreeDays()
         {
@@ -242,7 +242,7 @@ namespace Tests
             }
         }
 
-        // Job 4: activation is refused by the server and nothing becomes activated.
+        // Activation is refused by the server and nothing becomes activated.
         [Fact]
         public void ActivateSendsTheRequestAndShowsTheRefusal()
         {

@@ -126,7 +126,7 @@ namespace TasksAndProjectsOutlookAddin {
                 //inserting context, and retrieving the id of the newly inserted context
                 using (SqlCeCommand command = new SqlCeCommand("insert into Contexts (global_id, name, notes, star) values (@GLOBAL_ID, @NAME, @NOTES, @STAR);", conn)) {
                     //query to get the ID of the last entry inserted.
-                    using (SqlCeCommand command2 = new SqlCeCommand("SELECT @@IDENTITY as NewID", conn)) {
+                    using (SqlCeCommand idCommand = new SqlCeCommand("SELECT @@IDENTITY as NewID", conn)) {
 
                         //add parameters to avoid cross culture problems
                         command.Parameters.Add(new SqlCeParameter("@GLOBAL_ID", context.IsAssignedGlobalId() ? (object)context.GlobalId : DBNull.Value));
@@ -138,11 +138,11 @@ namespace TasksAndProjectsOutlookAddin {
                             command.Transaction = transaction;
                             // Both commands must share the transaction, or the identity query
                             // would run outside the insert's scope.
-                            command2.Transaction = transaction;
+                            idCommand.Transaction = transaction;
 
                             command.ExecuteNonQuery();
                             //runs the second command to get the id of the record we inserted
-                            decimal id = (decimal)command2.ExecuteScalar();
+                            decimal id = (decimal)idCommand.ExecuteScalar();
 
                             context.Id = Decimal.ToInt32(id);
 

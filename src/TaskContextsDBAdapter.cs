@@ -46,7 +46,7 @@ namespace TasksAndProjectsOutlookAddin
 
                         // Ordinals are looked up once before the loop so each row is read by
                         // index, not by column name.
-                        int rawIdIndex = reader.GetOrdinal("id");
+                        int idIndex = reader.GetOrdinal("id");
                         int globalIdIndex = reader.GetOrdinal("global_id");
                         int taskIdIndex = reader.GetOrdinal("task_id");
                         int contextIdIndex = reader.GetOrdinal("context_id");
@@ -55,7 +55,7 @@ namespace TasksAndProjectsOutlookAddin
                         while (reader.Read())
                         {
                             var taskContext = new TaskContext();
-                            taskContext.Id = reader.GetInt32(rawIdIndex);
+                            taskContext.Id = reader.GetInt32(idIndex);
                             taskContext.RawTaskId = reader.GetInt32(taskIdIndex);
                             taskContext.RawContextId = reader.GetInt32(contextIdIndex);
                             taskContext.ContextOrder = reader.GetInt32(contextOrderIndex);

@@ -147,7 +147,7 @@ namespace TasksAndProjectsOutlookAddin
 					// @@IDENTITY must run on the same connection and in the same transaction as
 					// the insert, so it returns the id of this insert. SQL Server Compact returns
 					// it as a decimal.
-					using (SqlCeCommand cmd2 = new SqlCeCommand("SELECT @@IDENTITY as NewID", conn))
+					using (SqlCeCommand idCmd = new SqlCeCommand("SELECT @@IDENTITY as NewID", conn))
 					{
 						UpdateSqlCommandParams(cmd, task);
                         // Entry id and global id belong only in the insert, since UpdateTask never
@@ -160,11 +160,11 @@ namespace TasksAndProjectsOutlookAddin
 						{
 							cmd.Transaction = tran;
 
-							cmd2.Transaction = tran;
+							idCmd.Transaction = tran;
 
 							cmd.ExecuteNonQuery();
 
-							decimal newId = (decimal)cmd2.ExecuteScalar();
+							decimal newId = (decimal)idCmd.ExecuteScalar();
 							task.Id = decimal.ToInt32(newId);
 						    tran.Commit(CommitMode.Immediate);
                         }

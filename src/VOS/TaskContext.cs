@@ -15,9 +15,9 @@ namespace TasksAndProjectsOutlookAddin.VOS {
 
         }
 
-        public TaskContext(Context context, int conextOrder) {
+        public TaskContext(Context context, int contextOrder) {
             this._context = context;
-            _contextOrder = conextOrder;
+            _contextOrder = contextOrder;
         }
 
         public Context Context {

@@ -14,9 +14,9 @@ namespace TasksAndProjectsOutlookAddin.VOS{
         /// <summary>
         /// Links a task to a project together with the project's position in the task's ordering.
         /// </summary>
-        public TaskProject(Project project, int conextOrder) {
+        public TaskProject(Project project, int projectOrder) {
             this._project = project;
-            _projectOrder = conextOrder;
+            _projectOrder = projectOrder;
         }
 
         public TaskProject() {
@@ -100,19 +100,19 @@ namespace TasksAndProjectsOutlookAddin.VOS{
         /// Returns true if this task project's Project has same name as the projectName
         /// </summary>
         /// <param name="projectName"></param>
-        /// <param name="curlyBrackets">True to remove (normalize) the curly brackets</param>
+        /// <param name="keepCurlyBrackets">True to compare the names with their curly brackets; false to remove (normalize) them first</param>
         /// <returns></returns>
-        internal bool HasName(string projectName, bool curlyBrackets) {
-            // When curlyBrackets is true the names are compared as they are, so braces count;
+        internal bool HasName(string projectName, bool keepCurlyBrackets) {
+            // When keepCurlyBrackets is true the names are compared as they are, so braces count;
             // otherwise every '{' and '}' is removed first. For example "{Home}" matches "home"
             // only when it is false.
-            if(curlyBrackets) {
+            if(keepCurlyBrackets) {
                 return this._project.Name.Equals(projectName, StringComparison.CurrentCultureIgnoreCase);
             } else {
                 //replace curly brackets
-                String compare1 = Regex.Replace(this._project.Name, @"[\{\}]*", "");
-                String compare2 = Regex.Replace(projectName, @"[\{\}]*", "");
-                return compare1.Equals(compare2, StringComparison.CurrentCultureIgnoreCase);
+                String ownName = Regex.Replace(this._project.Name, @"[\{\}]*", "");
+                String otherName = Regex.Replace(projectName, @"[\{\}]*", "");
+                return ownName.Equals(otherName, StringComparison.CurrentCultureIgnoreCase);
             }
         }
 

@@ -33,10 +33,6 @@ namespace TasksAndProjectsOutlookAddin
             object start = null;
             object end = null;
 
-            Random rnd = new Random();
-
-            string tmpMsg = String.Empty;
-
             // Create Microsoft Word Objects
             Application oWord = new Application();
             Document oDoc = oWord.Documents.Add(ref missing, ref missing, ref missing, ref missing);
@@ -45,13 +41,12 @@ namespace TasksAndProjectsOutlookAddin
             Range rngCurr = oDoc.Range(ref start, ref missing);
 
             #region Header
-            tmpMsg = header;
             rngCurr.Font.Name = "Calibri";
             rngCurr.Font.Size = 20;
             rngCurr.Font.Bold = 1;
             rngCurr.Font.Italic = 0;
             rngCurr.Font.Underline = WdUnderline.wdUnderlineSingle;
-            rngCurr.InsertAfter(tmpMsg);
+            rngCurr.InsertAfter(header);
             rngCurr.InsertParagraphAfter();
             #endregion
 
@@ -65,14 +60,12 @@ namespace TasksAndProjectsOutlookAddin
                 end = oDoc.Content.End - 1;
                 rngCurr = oDoc.Range(ref end, ref missing);
 
-                tmpMsg = notes;
-
                 rngCurr.Font.Name = "Calibri";
                 rngCurr.Font.Size = 11;
                 rngCurr.Font.Bold = 0;
                 rngCurr.Font.Italic = 1;
                 rngCurr.Font.Underline = WdUnderline.wdUnderlineNone;
-                rngCurr.InsertAfter(tmpMsg);
+                rngCurr.InsertAfter(notes);
                 rngCurr.InsertParagraphAfter();
             }
             #endregion
@@ -89,8 +82,7 @@ namespace TasksAndProjectsOutlookAddin
 
             foreach (Task t in incompleteTasks)
             {
-                tmpMsg = t.Name;
-                rngCurr.InsertAfter(tmpMsg);
+                rngCurr.InsertAfter(t.Name);
                 rngCurr.InsertParagraphAfter();
             }
 
@@ -107,15 +99,13 @@ namespace TasksAndProjectsOutlookAddin
                 end = oDoc.Content.End - 1;
                 rngCurr = oDoc.Range(ref end, ref missing);
 
-                tmpMsg = "Completed Tasks";
-
                 rngCurr.Font.Name = "Calibri";
                 rngCurr.Font.Size = 14;
                 rngCurr.Font.Bold = 1;
                 rngCurr.Font.Italic = 0;
                 rngCurr.Font.Underline = WdUnderline.wdUnderlineSingle;
 
-                rngCurr.InsertAfter(tmpMsg);
+                rngCurr.InsertAfter("Completed Tasks");
                 rngCurr.InsertParagraphAfter();
 
                 // A new range is started after the heading so that the plain body font and the
@@ -131,8 +121,7 @@ namespace TasksAndProjectsOutlookAddin
 
                 foreach (Task t in completeTasks)
                 {
-                    tmpMsg = t.Name;
-                    rngCurr.InsertAfter(tmpMsg);
+                    rngCurr.InsertAfter(t.Name);
                     rngCurr.InsertParagraphAfter();
                 }
 

@@ -151,15 +151,13 @@ namespace TasksAndProjectsOutlookAddin
 		{
 			// The settings folder sits under the user's local application data directory, so each
 			// Windows user has separate settings.
-			string dataDir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) +
+			return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) +
 				SETTINGS_DIRECTORY_PATH;
-			return dataDir;
 		}
 
 		private static String getSettingsFilePath()
 		{
-			string dataDir = getSettingsDirPath() + SETTINGS_FILE_PATH;
-			return dataDir;
+			return getSettingsDirPath() + SETTINGS_FILE_PATH;
 		}
 
 		internal void ToggleHideCompleted()

@@ -30,8 +30,7 @@ namespace TasksAndProjectsOutlookAddin.VOS {
         }
 
         /// <summary>
-        /// Returns null for a null contact. The result has no UUID set. FullName is read, but
-        /// nothing from it is stored.
+        /// Returns null for a null contact. The result has no UUID set, and FullName is not stored.
         /// </summary>
         public static TaskContactAttachment createFromContact(Outlook.ContactItem contactItem)
         {
@@ -49,7 +48,6 @@ namespace TasksAndProjectsOutlookAddin.VOS {
             contactAttachment.PhoneNumberHome = contactItem.HomeTelephoneNumber;
             contactAttachment.PhoneNumberMobile = contactItem.MobileTelephoneNumber;
             contactAttachment.PhoneNumberWork = contactItem.BusinessTelephoneNumber;
-            string fullName = contactItem.FullName;
 
             return contactAttachment;
             
